@@ -11,8 +11,6 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Windows.Media.TextFormatting;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.Primitives;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 
 namespace TrackpadModule
 {

@@ -11,7 +11,6 @@ using System.ComponentModel;
 using System.Collections.Concurrent;
 using System.Windows.Threading;
 using Controls = System.Windows.Controls;
-using Prism.Mvvm;
 using System;
 
 namespace TrackpadModule
