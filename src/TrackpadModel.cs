@@ -614,8 +614,9 @@ namespace TrackpadModule
 
         #region Functions
         /// <summary>
-        /// Replaces the finger canvas with a new empty one. Views must read FingerLinesCanvas again
-        /// to show the new canvas.
+        /// Reads the pad's sizes from the .ic file, gives every per-finger list one entry per finger
+        /// and replaces the finger canvas with a new one that holds only the finger markers. Views
+        /// must read FingerLinesCanvas again to show the new canvas.
         /// </summary>
         public void StartTrackpad()
         {
@@ -628,6 +629,60 @@ namespace TrackpadModule
                 Background = Brushes.Transparent
             };
             WheelOutputStartIndex = int.Parse(tpmodule.Attributes["WheelOutputStartIndex"]?.Value ?? "0");
+            AmountOfRows = int.Parse(tpmodule.Attributes["AmountOfRows"]?.Value ?? "0");
+            AmountOfColumns = int.Parse(tpmodule.Attributes["AmountOfColumns"]?.Value ?? "0");
+            MaxAmountOfFingers = int.Parse(tpmodule.Attributes["MaxAmountOfFingers"]?.Value ?? "0");
+            XResolution = int.Parse(tpmodule.Attributes["XResolution"]?.Value ?? "0");
+            YResolution = int.Parse(tpmodule.Attributes["YResolution"]?.Value ?? "0");
+
+            // Every list that Dt_Tick and the Clear handlers index by finger gets one entry per
+            // finger, emptied first so that a second start doesn't grow them.
+            FingerX.Clear();
+            FingerY.Clear();
+            FingerTouchStrength.Clear();
+            FingerArea.Clear();
+            FingerActivityColor.Clear();
+            FingerID.Clear();
+            FingerCounter.Clear();
+            PrevFingerX.Clear();
+            PrevFingerY.Clear();
+            CircleMarkers.Clear();
+            WheelOutput.Clear();
+            Angle.Clear();
+            WheelFingerTouchStrength.Clear();
+            WheelFingerArea.Clear();
+            WheelFingerActivityColor.Clear();
+            CircleTick.Clear();
+            tickadded.Clear();
+            for (int k = 0; k < MaxAmountOfFingers; k++)
+            {
+                FingerX.Add(0);
+                FingerY.Add(0);
+                FingerTouchStrength.Add(0);
+                FingerArea.Add(0);
+                FingerActivityColor.Add(Brushes.Transparent);
+                FingerID.Add(0);
+                FingerCounter.Add(0);
+                PrevFingerX.Add(0);
+                PrevFingerY.Add(0);
+                // The markers live on the finger canvas from the start; the Clear handlers put
+                // them back after a clear.
+                CircleMarkers.Add(new Ellipse() { Visibility = Visibility.Collapsed });
+                FingerLinesCanvas.Children.Add(CircleMarkers[k]);
+                WheelOutput.Add(0);
+                Angle.Add(0);
+                WheelFingerTouchStrength.Add(0);
+                WheelFingerArea.Add(0);
+                WheelFingerActivityColor.Add(Brushes.Transparent);
+                CircleTick.Add(new Ellipse());
+                tickadded.Add(false);
+            }
+            // Columns first, then rows, as RxTxMapping's spinners and DrawGrid's tooltips read it.
+            RxTxMapping.Clear();
+            for (int i = 0; i < AmountOfColumns + AmountOfRows; i++)
+            {
+                RxTxMapping.Add(0);
+            }
 
             // The handler is added again on every call, and a 30 ms interval sets the decode and
             // redraw rate.

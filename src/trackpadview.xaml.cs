@@ -62,6 +62,11 @@ namespace TrackpadModule
             // before layout has run.
             TrackpadModel.trackpadModel.TrackpadWidth = TrackpadColumn.ActualWidth;
             TrackpadModel.trackpadModel.TrackpadHeight = MainGrid.ActualHeight;
+            // The pad keeps the device's XResolution:YResolution proportions at the largest size
+            // that fits in the space measured above.
+            double scale = Math.Min(TrackpadModel.trackpadModel.TrackpadWidth / TrackpadModel.trackpadModel.XResolution, TrackpadModel.trackpadModel.TrackpadHeight / TrackpadModel.trackpadModel.YResolution);
+            TrackpadModel.trackpadModel.XResolutionScaled = TrackpadModel.trackpadModel.XResolution * scale;
+            TrackpadModel.trackpadModel.YResolutionScaled = TrackpadModel.trackpadModel.YResolution * scale;
             //the following info must be set for every trackpad in the .IC file under Modules tag
             var findNode = CommonModule.ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Trackpad");
             
@@ -70,6 +75,8 @@ namespace TrackpadModule
             {
                 //tells whether or not to use a mapping from Rx-Tx coordinates to channel number.
                 TrackpadModel.trackpadModel.RxTxMappingAvailable = true;
+                // The attribute holds the register address that RxTxMapping's Read and Write use.
+                TrackpadModel.trackpadModel.RxTxMappingAddress = findNode.Attributes["RxTxMapping"].Value;
             }
             else
             {

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Xml;
 using CommonModule;
 using Xunit;
 
@@ -31,6 +33,23 @@ namespace TrackpadModule.Tests
         public void RefreshRateIs30WhenTheAttributeIsAbsent()
         {
             Assert.Equal(30, new ICModel(WriteIC("LineThickness=\"3\"")).TrackpadRefreshRate);
+        }
+
+        [Theory]
+        [InlineData("Trackpad.ic")]
+        [InlineData("Wheel.ic")]
+        public void EachSampleHoldsWhatTheJobsReadWithoutACheck(string sample)
+        {
+            XmlNode trackpad = new ICModel(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, sample)).ICDocument.SelectSingleNode("/IC/Modules/Trackpad");
+            foreach (string size in new[] { "AmountOfRows", "AmountOfColumns", "MaxAmountOfFingers", "XResolution", "YResolution" })
+            {
+                Assert.True(int.Parse(trackpad.Attributes[size].Value) > 0, size);
+            }
+            foreach (string saved in new[] { "StreamingOption", "StreamTouch", "StreamSnap", "LineThickness" })
+            {
+                Assert.NotNull(trackpad.Attributes[saved]);
+            }
+            Assert.True(trackpad.Attributes["LineColors"].Value.Split(',').Length >= int.Parse(trackpad.Attributes["MaxAmountOfFingers"].Value));
         }
     }
 }
