@@ -26,6 +26,7 @@ namespace TrackpadModule
 
         private void StackPanel_Loaded(object sender, RoutedEventArgs e)
         {
+            ReloadRxTxUpDown();
         }
 
         public void ReloadRxTxUpDown()
