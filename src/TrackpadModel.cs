@@ -1406,8 +1406,8 @@ namespace TrackpadModule
 
         /// <summary>
         /// Decodes the byte range in the same way as the overload above, then picks bits from it.
-        /// "s-e" takes bits s..e of the decoded value. "s1-e1,s2-e2" joins bits from the range's
-        /// first and last bytes.
+        /// "s-e" takes bits s..e of the decoded value, "s" bit s alone. "s1-e1,s2-e2" joins bits
+        /// from the range's first and last bytes.
         /// </summary>
         public int CalculateValue(List<byte> values, string streamingindex, string signedvalue, string endian, string bitindices)
         {
@@ -1475,9 +1475,8 @@ namespace TrackpadModule
             }
             else
             {
-                // A spec without '-' makes index [1] fail, so the range form "s-e" is expected
-                // here.
-                amountdata = GetInteger(amountdata, int.Parse(bitindices.Split('-')?[0] ?? bitindices), int.Parse(bitindices.Split('-')?[1] ?? bitindices));
+                // A spec without '-' is a single bit, so its start and end are the same.
+                amountdata = GetInteger(amountdata, int.Parse(bitindices.Split('-')[0]), int.Parse(bitindices.Split('-').Last()));
             }
             return (int)amountdata;
         }

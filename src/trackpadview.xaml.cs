@@ -307,10 +307,9 @@ namespace TrackpadModule
                         XYLineGrid.ColumnDefinitions.Add(new ColumnDefinition());
                         MaxElements++;
                     }
-                    // The row count is fingers / perRow + fingers % perRow. For example, 5 fingers
-                    // with 2 per row give 2 + 1 = 3 rows, and 8 fingers with 3 per row give 2 + 2
-                    // = 4 rows.
-                    for (int j = 0; j < ((TrackpadModel.trackpadModel.MaxAmountOfFingers / MaxElements) + (TrackpadModel.trackpadModel.MaxAmountOfFingers % MaxElements)); j++)
+                    // The row count is fingers / perRow, rounded up. For example, 5 fingers with 2
+                    // per row give 3 rows, and 8 fingers with 3 per row give 3 rows.
+                    for (int j = 0; j < (TrackpadModel.trackpadModel.MaxAmountOfFingers + MaxElements - 1) / MaxElements; j++)
                     {
                         XYLineGrid.RowDefinitions.Add(new RowDefinition());
                     }
@@ -431,7 +430,7 @@ namespace TrackpadModule
                         XYLineGrid.ColumnDefinitions.Add(new ColumnDefinition());
                         MaxElements++;
                     }
-                    for (int i = 0; i < ((TrackpadModel.trackpadModel.MaxAmountOfFingers / MaxElements) + (TrackpadModel.trackpadModel.MaxAmountOfFingers % MaxElements)); i++)
+                    for (int i = 0; i < (TrackpadModel.trackpadModel.MaxAmountOfFingers + MaxElements - 1) / MaxElements; i++)
                     {
                         XYLineGrid.RowDefinitions.Add(new RowDefinition());
                     }
@@ -669,8 +668,9 @@ namespace TrackpadModule
         }
 
         /// <summary>
-        /// Clearing drops the drawn finger lines but puts the circle markers back. CircleMarkers
-        /// must hold at least MaxAmountOfFingers entries.
+        /// Clearing drops the drawn finger lines and wheel ticks but puts the circle markers back;
+        /// the next wheel frame adds the ticks again. CircleMarkers must hold at least
+        /// MaxAmountOfFingers entries.
         /// </summary>
         private void ClearButton_Click(object sender, RoutedEventArgs e)
         {
@@ -678,6 +678,7 @@ namespace TrackpadModule
             for (int i = 0; i < TrackpadModel.trackpadModel.MaxAmountOfFingers; i++)
             {
                 TrackpadModel.trackpadModel.FingerLinesCanvas.Children.Add(TrackpadModel.trackpadModel.CircleMarkers[i]);
+                TrackpadModel.trackpadModel.tickadded[i] = false;
             }
         }
         int rotate_click_counter = 0;
@@ -752,10 +753,9 @@ namespace TrackpadModule
             TrackpadModel.trackpadModel.dt.Stop();
             BackEnd.DeviceDictionary.GetDevDict(1).StopStreaming();
             
-            for (int i = 0; i < TrackpadModel.trackpadModel.TPCollection.Count; i++)
+            // Frames queued under the previous mode are dequeued and discarded.
+            while (TrackpadModel.trackpadModel.TPCollection.TryDequeue(out values))
             {
-                // Frames queued under the previous mode are dequeued and discarded.
-                TrackpadModel.trackpadModel.TPCollection.TryDequeue(out values);
             }
             for (int i = 0; i < TrackpadModel.trackpadModel.FingerCounter.Count; i++)
             {
@@ -885,6 +885,7 @@ namespace TrackpadModule
             for (int i = 0; i < TrackpadModel.trackpadModel.MaxAmountOfFingers; i++)
             {
                 TrackpadModel.trackpadModel.FingerLinesCanvas.Children.Add(TrackpadModel.trackpadModel.CircleMarkers[i]);
+                TrackpadModel.trackpadModel.tickadded[i] = false;
             }
         }
 
