@@ -1297,7 +1297,7 @@ namespace TrackpadModule
 
                                         CircleTick[k].Height = 20;
                                         CircleTick[k].Width = 20;
-                                        CircleTick[k].Fill = new SolidColorBrush(WheelXYLineColor[k]);
+                                        CircleTick[k].Fill = new SolidColorBrush(XYLineColor[k]);
                                         CircleTick[k].Margin = new Thickness((-10), (-10), 0, 0);
                                         // The same Ellipse is added only once; WPF does not allow
                                         // an element to have two parents.

@@ -438,7 +438,7 @@ namespace TrackpadModule
                     {
                         CircularDisplayControl UC = new CircularDisplayControl();
                         UC.FingerNumberText.Text = (i + 1).ToString();
-                        BindData(TrackpadModel.trackpadModel, UC.ColorPickerXY, "WheelXYLineColor[" + i.ToString() + "]", ColorPicker.SelectedColorProperty);
+                        BindData(TrackpadModel.trackpadModel, UC.ColorPickerXY, "XYLineColor[" + i.ToString() + "]", ColorPicker.SelectedColorProperty);
                         BindData(TrackpadModel.trackpadModel, UC.WheelOutputValue, "WheelOutput[" + i.ToString() + "]", TextBlock.TextProperty);
                         BindData(TrackpadModel.trackpadModel, UC.AngleValue, "Angle[" + i.ToString() + "]", TextBlock.TextProperty);
                         BindData(TrackpadModel.trackpadModel, UC.TouchStrengthValue, "WheelFingerTouchStrength[" + i.ToString() + "]", TextBlock.TextProperty);
