@@ -692,32 +692,32 @@ namespace TrackpadModule
             if (rotate_click_counter == 0)
             {
                 rt.Angle = 90;
-                rt.CenterX = TrackpadModel.trackpadModel.XResolution / 2;
-                rt.CenterY = TrackpadModel.trackpadModel.YResolution / 2;
+                rt.CenterX = TrackpadModel.trackpadModel.XResolutionScaled / 2;
+                rt.CenterY = TrackpadModel.trackpadModel.YResolutionScaled / 2;
                 rotate_click_counter++;
 
             }
             else if (rotate_click_counter == 1)
             {
                 rt.Angle = 180;
-                rt.CenterX = TrackpadModel.trackpadModel.XResolution / 2;
-                rt.CenterY = TrackpadModel.trackpadModel.YResolution / 2;
+                rt.CenterX = TrackpadModel.trackpadModel.XResolutionScaled / 2;
+                rt.CenterY = TrackpadModel.trackpadModel.YResolutionScaled / 2;
                 rotate_click_counter++;
 
             }
             else if (rotate_click_counter == 2)
             {
                 rt.Angle = 270;
-                rt.CenterX = TrackpadModel.trackpadModel.XResolution / 2;
-                rt.CenterY = TrackpadModel.trackpadModel.YResolution / 2;
+                rt.CenterX = TrackpadModel.trackpadModel.XResolutionScaled / 2;
+                rt.CenterY = TrackpadModel.trackpadModel.YResolutionScaled / 2;
                 rotate_click_counter++;
 
             }
             else if (rotate_click_counter == 3)
             {
                 rt.Angle = 360;
-                rt.CenterX = TrackpadModel.trackpadModel.XResolution / 2;
-                rt.CenterY = TrackpadModel.trackpadModel.YResolution / 2;
+                rt.CenterX = TrackpadModel.trackpadModel.XResolutionScaled / 2;
+                rt.CenterY = TrackpadModel.trackpadModel.YResolutionScaled / 2;
                 rotate_click_counter = 0;
             }
             TrackpadCanvas.RenderTransform = rt;
