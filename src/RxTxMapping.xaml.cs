@@ -76,9 +76,9 @@ namespace TrackpadModule
                             FontWeight = FontWeights.Bold,
                         };
                     }
-                    // Only a lower bound is set; any value above 255 is truncated when it is cast
-                    // to byte on write.
+                    // Each entry is written as one byte, so the value stays within 0 to 255.
                     upDown.Minimum = 0;
+                    upDown.Maximum = 255;
                     // Binds to the indexed entry, so each spinner follows and updates
                     // RxTxMapping[i].
                     BindData(TrackpadModel.trackpadModel, upDown, "RxTxMapping[" + i + "]", IntegerUpDown.ValueProperty);

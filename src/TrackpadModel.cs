@@ -684,12 +684,14 @@ namespace TrackpadModule
                 RxTxMapping.Add(0);
             }
 
-            // The handler is added again on every call, and a 30 ms interval sets the decode and
-            // redraw rate.
+            // The handler is attached once however often the trackpad is started, and a 30 ms
+            // interval sets the decode and redraw rate.
+            dt.Tick -= Dt_Tick;
             dt.Tick += Dt_Tick;
             dt.Interval = new System.TimeSpan(0, 0, 0, 0, 30);
             dt.Start();
 
+            dt_finger1.Tick -= Dt_finger1_Tick;
             dt_finger1.Tick += Dt_finger1_Tick;
             dt_finger1.Interval = new System.TimeSpan(0, 0, 0, 0, ICModel.CurrentIC.TrackpadRefreshRate);
         }
@@ -1110,7 +1112,7 @@ namespace TrackpadModule
                                             }
                                             else
                                             {
-                                                for (int k = 0; k < trackpadDict[$"{j}-{i}"].CustomStreamingValues[customoptionindex].Count; k++)
+                                                for (int k = 0; k < trackpadDict[$"{i}-{j}"].CustomStreamingValues[customoptionindex].Count; k++)
                                                 {
                                                     trackpadDict[$"{i}-{j}"].CustomStreamingValues[customoptionindex][k] = CalculateValue(tempdata, $"{index1 + W_custom}-{index1 + 1 + W_custom}", "false", "little", CustomStreamingOptionBitIndices[customoptionindex].Split(';')[k]).ToString();
                                                 }

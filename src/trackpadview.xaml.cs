@@ -243,6 +243,11 @@ namespace TrackpadModule
                 // of each belongs to the same option, and the IsChecked binding index below relies
                 // on that.
                 TrackpadModel.trackpadModel.CustomStreamingOptionsStartAddresses = new ObservableCollection<string>();
+                // Loaded runs again when the view comes back: the options are read anew, while the
+                // enabled and visibility entries keep the current choice.
+                TrackpadModel.trackpadModel.CustomStreamingOptionNames.Clear();
+                TrackpadModel.trackpadModel.CustomStreamingOptionBitIndices.Clear();
+                CustomStreamingOptionsPanel.Children.Clear();
                 //Atleast 1 exists:
                 int i = 0;
                 foreach (XmlNode item in findNode.SelectSingleNode("CustomStreamingOptions").ChildNodes)
@@ -263,8 +268,11 @@ namespace TrackpadModule
                     TrackpadModel.trackpadModel.CustomStreamingOptionsStartAddresses.Add(item.Attributes["StartAddress"].Value);
                     TrackpadModel.trackpadModel.CustomStreamingOptionNames.Add(item.Attributes["Name"].Value);
                     TrackpadModel.trackpadModel.CustomStreamingOptionBitIndices.Add(item.Attributes["BitIndex"].Value);
-                    TrackpadModel.trackpadModel.CustomStreamingOptionsEnabled.Add(false);
-                    TrackpadModel.trackpadModel.CustomStreamingOptionsVisibility.Add(Visibility.Collapsed);
+                    if (TrackpadModel.trackpadModel.CustomStreamingOptionsEnabled.Count == i)
+                    {
+                        TrackpadModel.trackpadModel.CustomStreamingOptionsEnabled.Add(false);
+                        TrackpadModel.trackpadModel.CustomStreamingOptionsVisibility.Add(Visibility.Collapsed);
+                    }
                     // Sharing the "StreamingOptions" group makes the custom options mutually
                     // exclusive with the built-in radio buttons.
                     RadioButton TempRB = new RadioButton() { Content = textname, HorizontalAlignment = HorizontalAlignment.Left, GroupName = "StreamingOptions", Margin = new Thickness(0, 1, 0, 0) };
@@ -774,7 +782,8 @@ namespace TrackpadModule
             TrackpadModel.trackpadModel.TrackpadSettingsEnabled = true;
             TrackpadModel.trackpadModel.dt.Start();
             var xmlData = CommonModule.ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Trackpad");
-            int CustomStreamingIterator = 0;
+            // The index of the checked custom option, saved as "custom_<index>".
+            int CustomStreamingIterator = TrackpadModel.trackpadModel.CustomStreamingOptionsEnabled.IndexOf(true);
             // The choice is written into the IC document on each cell pass. StreamTouch,
             // StreamSnap and StreamingOption must already exist on the node, or setting Value
             // throws.
@@ -872,7 +881,6 @@ namespace TrackpadModule
                             TrackpadModel.trackpadModel.CustomStreamingOptionsVisibility[i] = Visibility.Collapsed;
                         }
                     }
-                    CustomStreamingIterator++;
                 }
             }
             // The IC file is saved once, after all the cells have been updated.
@@ -909,10 +917,11 @@ namespace TrackpadModule
 
         private void RxTxMappingButton_Click(object sender, RoutedEventArgs e)
         {
+            RxTxMappingWindow.Closing -= RxTxMappingWindow_Closing;
             RxTxMappingWindow.Closing += RxTxMappingWindow_Closing;
             RxTxMappingWindow.Show();
         }
-        private void RxTxMappingWindow_Closing(object sender, CancelEventArgs e)
+        private static void RxTxMappingWindow_Closing(object sender, CancelEventArgs e)
         {
             e.Cancel = true;
             RxTxMappingWindow.Hide();

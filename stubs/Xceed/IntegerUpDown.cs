@@ -20,6 +20,8 @@ namespace Xceed.Wpf.Toolkit
 
         public int? Minimum { get; set; }
 
+        public int? Maximum { get; set; }
+
         public event RoutedPropertyChangedEventHandler<object> ValueChanged;
 
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -40,6 +42,10 @@ namespace Xceed.Wpf.Toolkit
             if (Minimum.HasValue && typed < Minimum.Value)
             {
                 typed = Minimum.Value;
+            }
+            if (Maximum.HasValue && typed > Maximum.Value)
+            {
+                typed = Maximum.Value;
             }
             SetCurrentValue(ValueProperty, typed);
         }
