@@ -741,16 +741,16 @@ namespace TrackpadModule
                     int W_custom = 0;
                     int W_bit_snap = 0;
                     int W_bit_touch = 0;
-                    int int_tmp = 0;
-                    int int_tmp_snap = 0;
+                    int touchbitindex = 0;
+                    int snapbitindex = 0;
                     int L_sum = 0;
-                    int ndts1 = 0;
-                    int ndts2 = 0;
+                    int touchbitsinrow = 0;
+                    int snapbitsinrow = 0;
 
                     int rxydatastartindex = 0;
                     int ridstartindex = 0;
 
-                    int index1 = 0;
+                    int cellbyteindex = 0;
                     {
                         // Section offsets build up in a fixed order: counts, references, deltas,
                         // compensation, custom, touch bits, snap bits, relative XY, finger IDs,
@@ -926,11 +926,11 @@ namespace TrackpadModule
                                                     // Keys are "row-col". With SwitchXY the same data
                                                     // goes to "col-row", so trackpadDict must contain
                                                     // the keys for the orientation in use.
-                                                    trackpadDict[$"{j}-{i}"].Counts = CalculateValue(tempdata, $"{index1 + W_cnt}-{index1 + 1 + W_cnt}", "false", "little");
+                                                    trackpadDict[$"{j}-{i}"].Counts = CalculateValue(tempdata, $"{cellbyteindex + W_cnt}-{cellbyteindex + 1 + W_cnt}", "false", "little");
                                                 }
                                                 else
                                                 {
-                                                    trackpadDict[$"{i}-{j}"].Counts = CalculateValue(tempdata, $"{index1 + W_cnt}-{index1 + 1 + W_cnt}", "false", "little");
+                                                    trackpadDict[$"{i}-{j}"].Counts = CalculateValue(tempdata, $"{cellbyteindex + W_cnt}-{cellbyteindex + 1 + W_cnt}", "false", "little");
                                                 }
                                             }
                                         }
@@ -939,11 +939,11 @@ namespace TrackpadModule
                                         {
                                             if (!SwitchXY)
                                             {
-                                                trackpadDict[$"{j}-{i}"].LTA = CalculateValue(tempdata, $"{index1 + W_ref}-{index1 + W_ref + 1}", "false", "little");
+                                                trackpadDict[$"{j}-{i}"].LTA = CalculateValue(tempdata, $"{cellbyteindex + W_ref}-{cellbyteindex + W_ref + 1}", "false", "little");
                                             }
                                             else
                                             {
-                                                trackpadDict[$"{i}-{j}"].LTA = CalculateValue(tempdata, $"{index1 + W_ref}-{index1 + W_ref + 1}", "false", "little");
+                                                trackpadDict[$"{i}-{j}"].LTA = CalculateValue(tempdata, $"{cellbyteindex + W_ref}-{cellbyteindex + W_ref + 1}", "false", "little");
                                             }
                                         }
 
@@ -951,11 +951,11 @@ namespace TrackpadModule
                                         {
                                             if (!SwitchXY)
                                             {
-                                                trackpadDict[$"{j}-{i}"].Delta = CalculateValue(tempdata, $"{index1 + W_delta}-{index1 + 1 + W_delta}", "true", "little");
+                                                trackpadDict[$"{j}-{i}"].Delta = CalculateValue(tempdata, $"{cellbyteindex + W_delta}-{cellbyteindex + 1 + W_delta}", "true", "little");
                                             }
                                             else
                                             {
-                                                trackpadDict[$"{i}-{j}"].Delta = CalculateValue(tempdata, $"{index1 + W_delta}-{index1 + 1 + W_delta}", "true", "little");
+                                                trackpadDict[$"{i}-{j}"].Delta = CalculateValue(tempdata, $"{cellbyteindex + W_delta}-{cellbyteindex + 1 + W_delta}", "true", "little");
                                             }
                                         }
 
@@ -963,20 +963,19 @@ namespace TrackpadModule
                                         {
                                             if (!SwitchXY)
                                             {
-                                                trackpadDict[$"{j}-{i}"].ATICompensation = CalculateValue(tempdata, $"{index1 + W_aticompensation}-{index1 + 1 + W_aticompensation}", "false", "little");
+                                                trackpadDict[$"{j}-{i}"].ATICompensation = CalculateValue(tempdata, $"{cellbyteindex + W_aticompensation}-{cellbyteindex + 1 + W_aticompensation}", "false", "little");
                                             }
                                             else
                                             {
-                                                trackpadDict[$"{i}-{j}"].ATICompensation = CalculateValue(tempdata, $"{index1 + W_aticompensation}-{index1 + 1 + W_aticompensation}", "false", "little");
+                                                trackpadDict[$"{i}-{j}"].ATICompensation = CalculateValue(tempdata, $"{cellbyteindex + W_aticompensation}-{cellbyteindex + 1 + W_aticompensation}", "false", "little");
                                             }
                                         }
 
                                         if (trackpadModel.StreamTouchBitsEnabled && VariableStreamingDone)
                                         {
-                                            // int_tmp is the bit position within the current byte
-                                            // and W_bit_touch is the byte offset within the touch
-                                            // block. One bit is read per cell in loop order.
-                                            if (CommonFunctions.IsBitSet(tempdata[W_touch + W_bit_touch], int_tmp))
+                                            // W_bit_touch is the byte offset within the touch block.
+                                            // One bit is read per cell in loop order.
+                                            if (CommonFunctions.IsBitSet(tempdata[W_touch + W_bit_touch], touchbitindex))
                                             {
                                                 if (!SwitchXY)
                                                 {
@@ -1003,17 +1002,17 @@ namespace TrackpadModule
                                                 }
                                             }
 
-                                            int_tmp = int_tmp + 1;
-                                            ndts1 = ndts1 + 1;
+                                            touchbitindex = touchbitindex + 1;
+                                            touchbitsinrow = touchbitsinrow + 1;
 
                                             if (Is2D || IsTouch2D)
                                             {
-                                                if (int_tmp == 8)
+                                                if (touchbitindex == 8)
                                                 {
                                                     W_bit_touch = W_bit_touch + 1;
-                                                    int_tmp = 0;
+                                                    touchbitindex = 0;
                                                 }
-                                                if (ndts1 == AmountOfColumns)
+                                                if (touchbitsinrow == AmountOfColumns)
                                                 {
                                                     // At the end of a 2D row, skip the padding bytes and
                                                     // restart at bit 0. Example: TouchBytesPerRow_2D 2
@@ -1021,16 +1020,16 @@ namespace TrackpadModule
                                                     // then ceil((16 - 12) / 8) = 1 more, so the next row
                                                     // starts at byte 2.
                                                     W_bit_touch = W_bit_touch + (int)System.Math.Ceiling(System.Convert.ToDecimal((TouchBytesPerRow_2D * 8) - AmountOfColumns) / 8);
-                                                    ndts1 = 0;
-                                                    int_tmp = 0;
+                                                    touchbitsinrow = 0;
+                                                    touchbitindex = 0;
                                                 }
                                             }
                                             else
                                             {
-                                                if (int_tmp == 8)
+                                                if (touchbitindex == 8)
                                                 {
                                                     W_bit_touch = W_bit_touch + 1;
-                                                    int_tmp = 0;
+                                                    touchbitindex = 0;
                                                 }
                                             }
                                         }
@@ -1040,7 +1039,7 @@ namespace TrackpadModule
                                         // TouchActive and SnapActive each keep their own bit.
                                         if (trackpadModel.StreamSnapBitsEnabled && VariableStreamingDone)
                                         {
-                                            if (CommonFunctions.IsBitSet(tempdata[W_snap + W_bit_snap], int_tmp_snap))
+                                            if (CommonFunctions.IsBitSet(tempdata[W_snap + W_bit_snap], snapbitindex))
                                             {
                                                 if (!SwitchXY)
                                                 {
@@ -1066,32 +1065,32 @@ namespace TrackpadModule
                                                     trackpadDict[$"{i}-{j}"].SnapActive = false;
                                                 }
                                             }
-                                            int_tmp_snap = int_tmp_snap + 1;
-                                            ndts2 = ndts2 + 1;
+                                            snapbitindex = snapbitindex + 1;
+                                            snapbitsinrow = snapbitsinrow + 1;
 
                                             if (Is2D || IsTouch2D)
                                             {
-                                                if (int_tmp_snap == 8)
+                                                if (snapbitindex == 8)
                                                 {
                                                     W_bit_snap = W_bit_snap + 1;
-                                                    int_tmp_snap = 0;
+                                                    snapbitindex = 0;
                                                 }
-                                                if (ndts2 == AmountOfColumns)
+                                                if (snapbitsinrow == AmountOfColumns)
                                                 {
                                                     // Same row padding skip as for the touch bits,
                                                     // tracked with separate counters.
                                                     W_bit_snap = W_bit_snap + (int)System.Math.Ceiling(System.Convert.ToDecimal((TouchBytesPerRow_2D * 8) - AmountOfColumns) / 8);
-                                                    ndts2 = 0;
-                                                    int_tmp_snap = 0;
+                                                    snapbitsinrow = 0;
+                                                    snapbitindex = 0;
                                                 }
                                             }
                                             else
                                             {
 
-                                                if (int_tmp_snap == 8)
+                                                if (snapbitindex == 8)
                                                 {
                                                     W_bit_snap = W_bit_snap + 1;
-                                                    int_tmp_snap = 0;
+                                                    snapbitindex = 0;
                                                 }
                                             }
                                         }
@@ -1107,14 +1106,14 @@ namespace TrackpadModule
                                                     // Every sub-value comes from the same 2 bytes of the
                                                     // cell. The k-th ';'-separated entry of the option's
                                                     // bit-index spec selects which bits are used.
-                                                    trackpadDict[$"{j}-{i}"].CustomStreamingValues[customoptionindex][k] = CalculateValue(tempdata, $"{index1 + W_custom}-{index1 + 1 + W_custom}", "false", "little", CustomStreamingOptionBitIndices[customoptionindex].Split(';')[k]).ToString();
+                                                    trackpadDict[$"{j}-{i}"].CustomStreamingValues[customoptionindex][k] = CalculateValue(tempdata, $"{cellbyteindex + W_custom}-{cellbyteindex + 1 + W_custom}", "false", "little", CustomStreamingOptionBitIndices[customoptionindex].Split(';')[k]).ToString();
                                                 }
                                             }
                                             else
                                             {
                                                 for (int k = 0; k < trackpadDict[$"{i}-{j}"].CustomStreamingValues[customoptionindex].Count; k++)
                                                 {
-                                                    trackpadDict[$"{i}-{j}"].CustomStreamingValues[customoptionindex][k] = CalculateValue(tempdata, $"{index1 + W_custom}-{index1 + 1 + W_custom}", "false", "little", CustomStreamingOptionBitIndices[customoptionindex].Split(';')[k]).ToString();
+                                                    trackpadDict[$"{i}-{j}"].CustomStreamingValues[customoptionindex][k] = CalculateValue(tempdata, $"{cellbyteindex + W_custom}-{cellbyteindex + 1 + W_custom}", "false", "little", CustomStreamingOptionBitIndices[customoptionindex].Split(';')[k]).ToString();
                                                 }
                                             }
                                         }
@@ -1128,18 +1127,18 @@ namespace TrackpadModule
                                                 // matrix. Example: MaxRxs 10 and 8 columns advance 2
                                                 // * (10 - 8) + 2 = 6 bytes from the last shown cell
                                                 // to the next row.
-                                                index1 = index1 + (2 * (MaxRxs - AmountOfColumns)) + 2;
+                                                cellbyteindex = cellbyteindex + (2 * (MaxRxs - AmountOfColumns)) + 2;
                                                 break;
                                             }
                                             else
                                             {
 
-                                                index1 = index1 + 2;
+                                                cellbyteindex = cellbyteindex + 2;
                                             }
                                         }
                                         else
                                         {
-                                            index1 = index1 + 2;
+                                            cellbyteindex = cellbyteindex + 2;
                                         }
                                     }
                                     if (Is2D && j == AmountOfRows - 1)
@@ -1257,17 +1256,14 @@ namespace TrackpadModule
                                             CircleMarkers[k].Fill = Brushes.Transparent;
                                             CircleMarkers[k].Visibility = Visibility.Visible;
 
-                                            // Here y holds the horizontal position and is used for
-                                            // Left, while x holds the vertical one and is used for
-                                            // Top.
-                                            double y = ((tempdata[j] + (tempdata[j + 1] << 8)) / (double)XResolution * XResolutionScaled);
-                                            double x = ((tempdata[j + 2] + (tempdata[j + 1 + 2] << 8)) / (double)YResolution * YResolutionScaled);
+                                            double x = ((tempdata[j] + (tempdata[j + 1] << 8)) / (double)XResolution * XResolutionScaled);
+                                            double y = ((tempdata[j + 2] + (tempdata[j + 1 + 2] << 8)) / (double)YResolution * YResolutionScaled);
 
                                             // Subtracting half the diameter centres the marker on
                                             // the point. The division is integer, so an odd
                                             // diameter rounds down.
-                                            Controls.Canvas.SetTop(CircleMarkers[k], x - (trackpadModel.XYMarkerSize * 5) / 2);
-                                            Controls.Canvas.SetLeft(CircleMarkers[k], y - (trackpadModel.XYMarkerSize * 5) / 2);
+                                            Controls.Canvas.SetTop(CircleMarkers[k], y - (trackpadModel.XYMarkerSize * 5) / 2);
+                                            Controls.Canvas.SetLeft(CircleMarkers[k], x - (trackpadModel.XYMarkerSize * 5) / 2);
                                         }
                                     }
                                     else
