@@ -724,8 +724,7 @@ namespace TrackpadModule
             {
                 for (int index = 0; index < queuecount; index++)
                 {
-                    List<byte> tempdata = new List<byte>();
-                    TPCollection.TryDequeue(out tempdata);
+                    TPCollection.TryDequeue(out List<byte> tempdata);
                     // An empty frame carries no sections and is skipped.
                     if (tempdata.Count == 0)
                     {
@@ -1310,8 +1309,8 @@ namespace TrackpadModule
                                         // The tick moves on an ellipse centred on the canvas, with
                                         // radii equal to half the scaled width and height. The -10
                                         // margin centres the 20-pixel tick on that point.
-                                        var left = (((double)XResolutionScaled / 2) * System.Math.Cos(angledeg * System.Math.PI / 180));
-                                        var top = (((double)YResolutionScaled / 2) * System.Math.Sin(angledeg * System.Math.PI / 180));
+                                        var left = ((XResolutionScaled / 2) * System.Math.Cos(angledeg * System.Math.PI / 180));
+                                        var top = ((YResolutionScaled / 2) * System.Math.Sin(angledeg * System.Math.PI / 180));
                                         CircleTick[k].SetValue(Controls.Canvas.LeftProperty, left + XResolutionScaled / 2);
                                         CircleTick[k].SetValue(Controls.Canvas.TopProperty, top + YResolutionScaled / 2);
 
@@ -1399,7 +1398,7 @@ namespace TrackpadModule
             {
 
             }
-            return (int)amountdata;
+            return amountdata;
         }
 
         /// <summary>
@@ -1476,7 +1475,7 @@ namespace TrackpadModule
                 // A spec without '-' is a single bit, so its start and end are the same.
                 amountdata = GetInteger(amountdata, int.Parse(bitindices.Split('-')[0]), int.Parse(bitindices.Split('-').Last()));
             }
-            return (int)amountdata;
+            return amountdata;
         }
 
 
@@ -1488,15 +1487,15 @@ namespace TrackpadModule
         private int GetInteger(int value, int startindex, int endindex)
         {
             var IntArray = new int[1] { 0 };
-            var BitArray4 = new System.Collections.BitArray(new int[] { value });
+            var ValueBits = new System.Collections.BitArray(new int[] { value });
             var tempindex = 0;
-            var TempArray2 = new System.Collections.BitArray(16);
+            var ResultBits = new System.Collections.BitArray(16);
             for (int i = startindex; i <= endindex; i++)
             {
-                TempArray2[tempindex] = BitArray4[i];
+                ResultBits[tempindex] = ValueBits[i];
                 tempindex++;
             }
-            TempArray2.CopyTo(IntArray, 0);
+            ResultBits.CopyTo(IntArray, 0);
             return IntArray[0];
         }
 
@@ -1506,20 +1505,19 @@ namespace TrackpadModule
         /// </summary>
         public int CreateCompositeInt(int[] values, int[] startindices, int[] endindices)
         {
-            var ReturnValue = 0;
-            var BitArrayOne = new System.Collections.BitArray(new int[] { ReturnValue });
+            var ResultBits = new System.Collections.BitArray(32);
             var IntArray = new int[1] {0};
             var MainIndex = 0;
-            var BitArrayTwo = new System.Collections.BitArray(new int[] { values[0], values[1] });
+            var ValueBits = new System.Collections.BitArray(new int[] { values[0], values[1] });
             for (int i = 0; i < startindices.Count(); i++)
             {
                 for (int j = startindices[i]; j <= endindices[i]; j++)
                 {
-                    BitArrayOne[MainIndex] = BitArrayTwo[j];
+                    ResultBits[MainIndex] = ValueBits[j];
                     MainIndex++;
                 }
             }
-            BitArrayOne.CopyTo(IntArray, 0);
+            ResultBits.CopyTo(IntArray, 0);
             return IntArray[0];
         }
 
@@ -1533,7 +1531,7 @@ namespace TrackpadModule
             trackpadModel.dt.Stop();
             trackpadModel.TPCanvas?.Children.Clear();
         }
-        public Color ConvertHexToBrush(string hex)
+        public Color ConvertHexToColor(string hex)
         {
             return (Color)ColorConverter.ConvertFromString(hex);
         }
@@ -1621,7 +1619,7 @@ namespace TrackpadModule
                 // accepts, such as "#FF8800".
                 foreach (string color in trackpadstreaming.Attributes["LineColors"].Value.Split(','))
                 {
-                    XYLineColor.Add(ConvertHexToBrush(color));
+                    XYLineColor.Add(ConvertHexToColor(color));
                 }
                 XYLineThickness = int.Parse(trackpadstreaming.Attributes["LineThickness"]?.Value ?? "3");
                 XYMarkerSize = int.Parse(trackpadstreaming.Attributes["MarkerSize"]?.Value ?? "5");
