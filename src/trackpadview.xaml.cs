@@ -53,7 +53,7 @@ namespace TrackpadModule
             this.DataContext = TrackpadModel.trackpadModel;
             // DrawGrid runs whenever the draw event is published, which can be from a non-UI
             // thread, so DrawGrid marshals itself onto the dispatcher.
-            CommonModule.EventAg.DrawTPEventAggregator.GetEvent<Prism.Events.PubSubEvent>().Subscribe((Action)DrawGrid);
+            CommonModule.EventAg.DrawTPEventAggregator.GetEvent<Prism.Events.PubSubEvent>().Subscribe(DrawGrid);
         }
         private bool firstdraw = true;
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -295,7 +295,7 @@ namespace TrackpadModule
         {
             // Invoke is synchronous, so the publisher waits until the grid is rebuilt on the UI
             // thread.
-            System.Windows.Application.Current.Dispatcher.Invoke((System.Action)(() =>
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 //Will initially draw an empty grid filled with 0's so xml data pull is not required.
                 int MaxElements, l;
@@ -483,24 +483,24 @@ namespace TrackpadModule
                         TrackpadCanvasGrid.ColumnDefinitions.Add(new ColumnDefinition());
                     }
                 }
-                //for every x and y, combine them into a border grid
+                //for every row and column, combine them into a border grid
                 int ChannelCounter = 0;
-                for (int x = 0; x < TrackpadModel.trackpadModel.AmountOfRows; x++)
+                for (int row = 0; row < TrackpadModel.trackpadModel.AmountOfRows; row++)
                 {
-                    for (int y = 0; y < TrackpadModel.trackpadModel.AmountOfColumns; y++)
+                    for (int col = 0; col < TrackpadModel.trackpadModel.AmountOfColumns; col++)
                     {
                         TrackpadCellModel tempcellmodel = new TrackpadCellModel();
 
                         Border bor = new Border();
                         if (!TrackpadModel.trackpadModel.SwitchXY)
                         {
-                            bor.SetValue(Grid.RowProperty, x);
-                            bor.SetValue(Grid.ColumnProperty, y);
+                            bor.SetValue(Grid.RowProperty, row);
+                            bor.SetValue(Grid.ColumnProperty, col);
                         }
                         else
                         {
-                            bor.SetValue(Grid.RowProperty, y);
-                            bor.SetValue(Grid.ColumnProperty, x);
+                            bor.SetValue(Grid.RowProperty, col);
+                            bor.SetValue(Grid.ColumnProperty, row);
                         }
                         bor.BorderBrush = Brushes.Black;
                         TrackpadSingleCell UC = new TrackpadSingleCell();
@@ -514,7 +514,7 @@ namespace TrackpadModule
                             {
                                 StackPanel TempChildPanel = new StackPanel();
                                 tempcellmodel.CustomStreamingValues.Add(new ObservableCollection<string>());
-                                for (int i = 0; i < TrackpadModel.trackpadModel.CustomStreamingOptionBitIndices[j].Split(';')?.ToList()?.Count; i++)
+                                for (int i = 0; i < TrackpadModel.trackpadModel.CustomStreamingOptionBitIndices[j].Split(';').Length; i++)
                                 {
                                     TextBlock TempTB = new TextBlock();
                                     TempChildPanel.Children.Add(TempTB);
@@ -542,7 +542,7 @@ namespace TrackpadModule
                                     // The first AmountOfColumns entries of RxTxMapping are Rx
                                     // numbers per column, and the Tx numbers follow them. For
                                     // example, with 4 columns, row 2 reads index 6.
-                                    UC.ToolTip = "Channel " + ChannelCounter.ToString() + Environment.NewLine + "Row " + x.ToString() + " (Tx" + TrackpadModel.trackpadModel.RxTxMapping[TrackpadModel.trackpadModel.AmountOfColumns + x].ToString() + ")" + Environment.NewLine + "Col " + y.ToString() + " (Rx" + TrackpadModel.trackpadModel.RxTxMapping[y].ToString() + ")";
+                                    UC.ToolTip = "Channel " + ChannelCounter.ToString() + Environment.NewLine + "Row " + row.ToString() + " (Tx" + TrackpadModel.trackpadModel.RxTxMapping[TrackpadModel.trackpadModel.AmountOfColumns + row].ToString() + ")" + Environment.NewLine + "Col " + col.ToString() + " (Rx" + TrackpadModel.trackpadModel.RxTxMapping[col].ToString() + ")";
                                 }
                                 catch (Exception)
                                 {
@@ -556,7 +556,7 @@ namespace TrackpadModule
                             }
                             else
                             {
-                                UC.ToolTip = "Channel " + ChannelCounter.ToString() + Environment.NewLine + "Row " + x.ToString() + Environment.NewLine + "Col " + y.ToString();
+                                UC.ToolTip = "Channel " + ChannelCounter.ToString() + Environment.NewLine + "Row " + row.ToString() + Environment.NewLine + "Col " + col.ToString();
                             }
                         }
                         else
@@ -565,7 +565,7 @@ namespace TrackpadModule
                             {
                                 try
                                 {
-                                    UC.ToolTip = "Channel " + ChannelCounter.ToString() + Environment.NewLine + "Row " + y.ToString() + " (Tx" + TrackpadModel.trackpadModel.RxTxMapping[TrackpadModel.trackpadModel.AmountOfColumns + x].ToString() + ")" + Environment.NewLine + "Col " + x.ToString() + " (Rx" + TrackpadModel.trackpadModel.RxTxMapping[y].ToString() + ")";
+                                    UC.ToolTip = "Channel " + ChannelCounter.ToString() + Environment.NewLine + "Row " + col.ToString() + " (Tx" + TrackpadModel.trackpadModel.RxTxMapping[TrackpadModel.trackpadModel.AmountOfColumns + row].ToString() + ")" + Environment.NewLine + "Col " + row.ToString() + " (Rx" + TrackpadModel.trackpadModel.RxTxMapping[col].ToString() + ")";
                                 }
                                 catch (Exception)
                                 {
@@ -576,7 +576,7 @@ namespace TrackpadModule
                             }
                             else
                             {
-                                UC.ToolTip = "Channel " + ChannelCounter.ToString() + Environment.NewLine + "Row " + y.ToString() + Environment.NewLine + "Col " + x.ToString();
+                                UC.ToolTip = "Channel " + ChannelCounter.ToString() + Environment.NewLine + "Row " + col.ToString() + Environment.NewLine + "Col " + row.ToString();
                             }
                         }
                         // These checks are independent ifs, so when several flags are set the last
@@ -638,12 +638,12 @@ namespace TrackpadModule
                         if (!TrackpadModel.trackpadModel.SwitchXY)
                         {
                             // The key is always "gridRow-gridColumn". With SwitchXY the loop
-                            // variables are swapped, so y comes first.
-                            TrackpadModel.trackpadModel.trackpadDict.Add(x.ToString() + "-" + y.ToString(), tempcellmodel);
+                            // grid row is col, so col comes first.
+                            TrackpadModel.trackpadModel.trackpadDict.Add(row.ToString() + "-" + col.ToString(), tempcellmodel);
                         }
                         else
                         {
-                            TrackpadModel.trackpadModel.trackpadDict.Add(y.ToString() + "-" + x.ToString(), tempcellmodel);
+                            TrackpadModel.trackpadModel.trackpadDict.Add(col.ToString() + "-" + row.ToString(), tempcellmodel);
                         }
                         ChannelCounter++;
                     }
@@ -651,7 +651,7 @@ namespace TrackpadModule
                 // The update timer is started only after the cell dictionary is filled.
                 TrackpadModel.trackpadModel.dt.Start();
                 TrackpadModel.trackpadModel.TrackpadSettingsEnabled = true;
-            }));
+            });
         }
         /// <summary>
         /// This overload is chosen for Control arguments. Both overloads bind the same way.
@@ -783,7 +783,7 @@ namespace TrackpadModule
             TrackpadModel.trackpadModel.dt.Start();
             var xmlData = CommonModule.ICModel.CurrentIC.ICDocument.DocumentElement.SelectSingleNode("/IC/Modules/Trackpad");
             // The index of the checked custom option, saved as "custom_<index>".
-            int CustomStreamingIterator = TrackpadModel.trackpadModel.CustomStreamingOptionsEnabled.IndexOf(true);
+            int CustomStreamingOptionIndex = TrackpadModel.trackpadModel.CustomStreamingOptionsEnabled.IndexOf(true);
             // The choice is written into the IC document on each cell pass. StreamTouch,
             // StreamSnap and StreamingOption must already exist on the node, or setting Value
             // throws.
@@ -867,7 +867,7 @@ namespace TrackpadModule
                     item.ATICompensationViewbox.Visibility = Visibility.Collapsed;
                     item.DeltaViewbox.Visibility = Visibility.Collapsed;
                     item.CustomStreamingOptionViewbox.Visibility = Visibility.Visible;
-                    xmlData.Attributes["StreamingOption"].Value = "custom_" + CustomStreamingIterator.ToString();
+                    xmlData.Attributes["StreamingOption"].Value = "custom_" + CustomStreamingOptionIndex.ToString();
                     // Only the checked custom option's per-cell panel is made visible, and the
                     // rest are collapsed.
                     for (int i=0; i< TrackpadModel.trackpadModel.CustomStreamingOptionsVisibility.Count;i++)
