@@ -45,7 +45,7 @@ namespace TrackpadModule
                 // rows indexes 0-2 are columns and 3-4 are rows.
                 for (int i = 0; i < TrackpadModel.trackpadModel.AmountOfColumns + TrackpadModel.trackpadModel.AmountOfRows; i++)
                 {
-                    IntegerUpDown upDown = new IntegerUpDown();
+                    IntegerUpDown upDown;
                     if (TrackpadModel.trackpadModel.AmountOfColumns > i) // Column
                     {
                         upDown = new IntegerUpDown()
@@ -78,7 +78,7 @@ namespace TrackpadModule
                     }
                     // Each entry is written as one byte, so the value stays within 0 to 255.
                     upDown.Minimum = 0;
-                    upDown.Maximum = 255;
+                    upDown.Maximum = byte.MaxValue;
                     // Binds to the indexed entry, so each spinner follows and updates
                     // RxTxMapping[i].
                     BindData(TrackpadModel.trackpadModel, upDown, "RxTxMapping[" + i + "]", IntegerUpDown.ValueProperty);
@@ -91,12 +91,12 @@ namespace TrackpadModule
         private void WriteRxTxButton_Click(object sender, RoutedEventArgs e)
         {
             // Always uses the device stored under key 1.
-            DeviceWrapper device = DeviceDictionary.GetDevDict(Convert.ToInt32(1));
+            DeviceWrapper device = DeviceDictionary.GetDevDict(1);
             List<byte> collection = new List<byte>();
             // One byte per mapping entry, in the same order as the spinners.
             foreach (int val in TrackpadModel.trackpadModel.RxTxMapping)
             {
-                collection.Add(((byte)val));
+                collection.Add((byte)val);
             }
             device.CommsWrite(TrackpadModel.trackpadModel.RxTxMappingAddress, collection.ToArray());
         }
@@ -106,17 +106,17 @@ namespace TrackpadModule
         /// </summary>
         public void BindData(object Source, Control control, string propToBind, DependencyProperty propToBindTo)
         {
-            Binding binding1 = new Binding(propToBind)
+            Binding dataBinding = new Binding(propToBind)
             {
                 Source = Source,
                 Path = new PropertyPath(propToBind)
             };
-            control.SetBinding(propToBindTo, binding1);
+            control.SetBinding(propToBindTo, dataBinding);
         }
 
         private void ReadRxTxButton_Click(object sender, RoutedEventArgs e)
         {
-            DeviceWrapper device = DeviceDictionary.GetDevDict(Convert.ToInt32(1));
+            DeviceWrapper device = DeviceDictionary.GetDevDict(1);
             ReloadRxTxUpDown();
             // The mapping begins at offset 4 of the returned buffer, so the buffer must hold at
             // least 4 + columns + rows bytes.
