@@ -38,7 +38,7 @@ namespace TrackpadModule.Tests
         [Theory]
         [InlineData("Trackpad.ic")]
         [InlineData("Wheel.ic")]
-        public void EachSampleHoldsWhatTheJobsReadWithoutACheck(string sample)
+        public void EachSampleHoldsWhatTheModuleReadsWithoutACheck(string sample)
         {
             XmlNode trackpad = new ICModel(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, sample)).ICDocument.SelectSingleNode("/IC/Modules/Trackpad");
             foreach (string size in new[] { "AmountOfRows", "AmountOfColumns", "MaxAmountOfFingers", "XResolution", "YResolution" })
